@@ -1,0 +1,7 @@
+using SuperSocket.SocketBase;
+
+namespace MvaNetFrameworkExtensions.Communication.SocketApi
+{
+    public class BasicAppSession : AppSession<BasicAppSession>
+    { }
+}
