@@ -1,0 +1,10 @@
+namespace MvaAppApiShared.Info
+{
+    public interface IMvaApplicationInfoHolder
+    {
+    }
+
+    public class MvaApplicationInfoHolder : IMvaApplicationInfoHolder
+    {
+    }
+}

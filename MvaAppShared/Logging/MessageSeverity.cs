@@ -1,0 +1,17 @@
+namespace MvaAppShared.Logging
+{
+    public enum MessageSeverity
+    {
+        Default,
+        None,
+        Trace,
+        Verbose,
+        Debug,
+        Info,
+        Information,
+        Warning,
+        Error,
+        Exception,
+        Critical
+    }
+}
