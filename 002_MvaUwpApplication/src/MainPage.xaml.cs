@@ -1,4 +1,3 @@
-using MvaAppApiShared.Constants;
 using MvaAppApiShared.Services;
 using MvaAppShared;
 using MvaAppShared.Logging;
@@ -39,8 +38,8 @@ namespace MvaUwpApplication
             _statusContext.IsApplicationReady = false;
             InitializeComponent();
             dependencyResolver.SetMainWindowCoreDispatcher(Dispatcher);
-            // The returned task is discarded, so the log calls that follow do not wait for it.
-            _ = dependencyResolver.SetRichTextBlockLoggerObjects(loggerRichTextBlock, loggerScrollViewer);
+            // Registered before the first log call, so the page's log shows every message from here on.
+            dependencyResolver.SetRichTextBlockLoggerObjects(loggerRichTextBlock, loggerScrollViewer);
             _loggerService = dependencyResolver.Get<ILoggerService>();
             _loggerService.Log($"Loading...", MessageSeverity.Information);
             PackageVersion version = Package.Current.Id.Version;

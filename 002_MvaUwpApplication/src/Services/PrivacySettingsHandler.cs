@@ -20,72 +20,72 @@ namespace MvaUwpApplication.Services
 
         public Task<bool> MicrophoneAccessForThisDeviceGetAsync()
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.MicrophoneAccessForThisDeviceGet, null);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.GetMicrophoneAccessForThisDevice, null);
         }
 
         public Task MicrophoneAccessForThisDeviceSetAsync(bool newValue)
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.MicrophoneAccessForThisDeviceSet, newValue);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.SetMicrophoneAccessForThisDevice, newValue);
         }
 
         public Task<bool> AllowAppsToAccessYourMicrophoneGetAsync()
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.AllowAppsToAccessYourMicrophoneGet, null);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.GetAllowAppsToAccessYourMicrophone, null);
         }
 
         public Task AllowAppsToAccessYourMicrophoneSetAsync(bool newValue)
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.AllowAppsToAccessYourMicrophoneSet, newValue);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.SetAllowAppsToAccessYourMicrophone, newValue);
         }
 
         public Task<bool> AllowAppToUseMicrophoneGetAsync()
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.AllowAppToUseMicrophoneGet, null);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.GetAllowAppToUseMicrophone, null);
         }
 
         public Task AllowAppToUseMicrophoneSetAsync(bool newValue)
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.AllowAppToUseMicrophoneSet, newValue);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.SetAllowAppToUseMicrophone, newValue);
         }
 
         public Task<bool> AllowAppsToUseVoiceActivationGetAsync()
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.AllowAppsToUseVoiceActivationGet, null);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.GetAllowAppsToUseVoiceActivation, null);
         }
 
         public Task AllowAppsToUseVoiceActivationSetAsync(bool newValue)
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.AllowAppsToUseVoiceActivationSet, newValue);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.SetAllowAppsToUseVoiceActivation, newValue);
         }
 
         public Task<bool> AllowAppsToUseVoiceActivationWhenDeviceIsLockedGetAsync()
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.AllowAppsToUseVoiceActivationWhenDeviceIsLockedGet, null);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.GetAllowAppsToUseVoiceActivationWhenDeviceIsLocked, null);
         }
 
         public Task AllowAppsToUseVoiceActivationWhenDeviceIsLockedSetAsync(bool newValue)
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.AllowAppsToUseVoiceActivationWhenDeviceIsLockedSet, newValue);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.SetAllowAppsToUseVoiceActivationWhenDeviceIsLocked, newValue);
         }
 
         public Task<bool> VoiceActivationGetAsync()
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.VoiceActivationGet, null);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.GetVoiceActivation, null);
         }
 
         public Task VoiceActivationSetAsync(bool newValue)
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.VoiceActivationSet, newValue);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.SetVoiceActivation, newValue);
         }
 
         public Task<bool> VoiceActivationWhenDeviceIsLockedGetAsync()
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.VoiceActivationWhenDeviceIsLockedGet, null);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(UwpToNetFrameworkActions.GetVoiceActivationWhenDeviceIsLocked, null);
         }
 
         public Task VoiceActivationWhenDeviceIsLockedSetAsync(bool newValue)
         {
-            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.VoiceActivationWhenDeviceIsLockedSet, newValue);
+            return _uwpToExtensionAppCommunicationService.SendRequestAsync(UwpToNetFrameworkActions.SetVoiceActivationWhenDeviceIsLocked, newValue);
         }
     }
 }

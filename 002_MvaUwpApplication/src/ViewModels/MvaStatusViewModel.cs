@@ -513,18 +513,18 @@ namespace MvaUwpApplication.ViewModels
         private async Task updateKeywordActivationModel()
         {
             KeywordActivationModel = await _uwpToExtensionAppCommunicationService.SendRequestAsync<KeywordActivationModel>(
-                UwpToNetFrameworkActions.RequestCurrentKeywordActivationModel);
+                UwpToNetFrameworkActions.GetApplicationConfiguration);
         }
 
         private async Task updateIsAarConfigForcedAsync()
         {
             _isAarConfigForced = await _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(
-                UwpToNetFrameworkActions.RequestIsAarConfigForced);
+                UwpToNetFrameworkActions.UseAarConfiguration);
         }
         private async Task updateIsAarServiceRunningAsync()
         {
             _isAarServiceRunning = await _uwpToExtensionAppCommunicationService.SendRequestAsync<bool>(
-                UwpToNetFrameworkActions.RequestIsAarServiceRunning);
+                UwpToNetFrameworkActions.GetAarServiceStatus);
         }
         private Task updateAgentStateAsync()
         {

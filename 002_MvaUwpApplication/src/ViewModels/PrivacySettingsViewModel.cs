@@ -1,5 +1,4 @@
 using MvaAppShared;
-using MvaAppShared.HelperMethods;
 using MvaAppShared.Logging;
 using MvaUwpApplication.ConversationalAgent;
 using MvaUwpApplication.Services;
@@ -239,7 +238,7 @@ namespace MvaUwpApplication.ViewModels
             }
             catch (Exception ex)
             {
-                _loggerService.Log($"Exception during preparing PrivacySettingsViewModel : {ex}", MessageSeverity.ERROR);
+                _loggerService.Log($"Exception during preparing PrivacySettingsViewModel : {ex}", MessageSeverity.Error);
             }
             try
             {
@@ -262,7 +261,7 @@ namespace MvaUwpApplication.ViewModels
             {
                 // Any exception from a single read ends the loop for good. After that, values are
                 // no longer refreshed and setters appear to have no effect.
-                _loggerService.Log($"Exception during PrivacySettingsViewModel updating loop:{ex}", MessageSeverity.ERROR);
+                _loggerService.Log($"Exception during PrivacySettingsViewModel updating loop:{ex}", MessageSeverity.Error);
             }
         }
         /// <summary>

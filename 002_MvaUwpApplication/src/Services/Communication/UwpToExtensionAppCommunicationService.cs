@@ -1,5 +1,6 @@
 using MvaAppShared.AppService;
 using MvaAppShared.Logging;
+using System;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Windows.ApplicationModel.AppService;
