@@ -7,6 +7,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Windows.Foundation;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Mva.Tests")]
+
 namespace Windows.Foundation
 {
     public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);

@@ -9,7 +9,6 @@ using MvaNetFrameworkExtensions.Communication.SocketApi;
 using MvaNetFrameworkExtensions.Services;
 using MvaAppApiShared.Services;
 using MvaAppNetFrameworkShared.Services.WindowsServices;
-using MvaAppWinSdkShared.AppService;
 using MvaAppShared.Logging;
 using Ninject;
 using Windows.ApplicationModel;

@@ -1,5 +1,4 @@
 using MvaAppApiShared.SocketApi;
-using MvaAppShared.SocketApi;
 
 namespace MvaNetFrameworkExtensions.Communication.SocketApi
 {

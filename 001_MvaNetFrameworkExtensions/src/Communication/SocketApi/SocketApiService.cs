@@ -3,7 +3,6 @@ using MvaAppApiShared.SocketApi;
 using MvaNetFrameworkExtensions.Communication.AppService;
 using MvaNetFrameworkExtensions.Communication.SocketApi;
 using MvaNetFrameworkExtensions.Services;
-using SuperSocket.SocketBase.Logging;
 using SuperSocket.SocketBase.Protocol;
 using System;
 using System.Net;
@@ -18,7 +17,6 @@ using MvaAppApiShared.Settings;
 using MvaAppShared;
 using MvaAppShared.AppService;
 using MvaAppApiShared;
-using SuperSocket.SocketBase.Command;
 using MvaAppApiShared.Info;
 
 namespace MvaNetFrameworkExtensions.Communication.SocketApi
@@ -269,12 +267,12 @@ namespace MvaNetFrameworkExtensions.Communication.SocketApi
 
         private Task<DateTime[]> getDetectionDateTimesAsync()
         {
-            return _extensionAppToUwpCommunicationService.SendRequestAsync<DateTime[]>(NetFrameworkToUwpActions.GetDetectionTimes);
+            return _extensionAppToUwpCommunicationService.SendRequestAsync<DateTime[]>(NetFrameworkToUwpActions.GetDetectionDateTimes);
         }
 
         private Task<MvaStatusCode> getMvaStatusCodeAsync()
         {
-            return _extensionAppToUwpCommunicationService.SendRequestAsync<MvaStatusCode>(NetFrameworkToUwpActions.GetMvaStatusCode);
+            return _extensionAppToUwpCommunicationService.SendRequestAsync<MvaStatusCode>(NetFrameworkToUwpActions.GetStatusCode);
         }
 
         private PrivacySettings getPrivacySettings()
@@ -298,18 +296,18 @@ namespace MvaNetFrameworkExtensions.Communication.SocketApi
         private Task registerBackgroundTask(SocketRequest socketRequest)
         {
             var deserializedParameter = JsonConvert.DeserializeObject<bool>(socketRequest.SerializedObjectToSend);
-            return _extensionAppToUwpCommunicationService.SendRequestAsync(NetFrameworkToUwpActions.RegisterBackgroundTask, deserializedParameter);
+            return _extensionAppToUwpCommunicationService.SendRequestAsync(NetFrameworkToUwpActions.SendingRegisterBackgroundTask, deserializedParameter);
         }
 
         private Task resetDetectionDateTimes()
         {
-            return _extensionAppToUwpCommunicationService.SendRequestAsync(NetFrameworkToUwpActions.ResetQueue);
+            return _extensionAppToUwpCommunicationService.SendRequestAsync(NetFrameworkToUwpActions.ClearDetectionDateTimes);
         }
 
         private Task setDetectionFlow(SocketRequest socketRequest)
         {
             var detectionFlow = JsonConvert.DeserializeObject<DetectionFlowSettings>(socketRequest.SerializedObjectToSend);
-            return _extensionAppToUwpCommunicationService.SendRequestAsync(NetFrameworkToUwpActions.SetDetectionFlow, detectionFlow);
+            return _extensionAppToUwpCommunicationService.SendRequestAsync(NetFrameworkToUwpActions.SendingDetectionFlowSettings, detectionFlow);
         }
 
         private void setPrivacySettings(SocketRequest socketRequest)
