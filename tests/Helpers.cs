@@ -18,7 +18,7 @@ namespace Mva.Tests
     /// <summary>
     /// The app run from its start command, its standard input and output at hand.
     /// </summary>
-    public sealed class AppProcess : IDisposable
+    public class AppProcess : IDisposable
     {
         public static readonly string PackageRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
             "..", "..", "..", "..", "002_MvaUwpApplication", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48"));
@@ -103,28 +103,36 @@ namespace Mva.Tests
         /// </summary>
         public static string Send(string frame, int seconds = 20)
         {
-            using (var client = new TcpClient("127.0.0.1", new MvaAppApiShared.Info.MvaApplicationOneInfo().ApiCommunicationPort))
+            // The server takes one client at a time: a connection closed before any answer came was
+            // turned away while the last client's session was closing, and is tried again.
+            for (int attempt = 0; ; attempt++)
             {
-                client.ReceiveTimeout = seconds * 1000;
-                var stream = client.GetStream();
-                var bytes = Encoding.UTF8.GetBytes(frame);
-                stream.Write(bytes, 0, bytes.Length);
-                var answer = new StringBuilder();
-                var buffer = new byte[4096];
-                try
+                using (var client = new TcpClient("127.0.0.1", new MvaAppApiShared.Info.MvaApplicationOneInfo().ApiCommunicationPort))
                 {
-                    while (!answer.ToString().EndsWith("##"))
+                    client.ReceiveTimeout = seconds * 1000;
+                    var stream = client.GetStream();
+                    var bytes = Encoding.UTF8.GetBytes(frame);
+                    stream.Write(bytes, 0, bytes.Length);
+                    var answer = new StringBuilder();
+                    var buffer = new byte[4096];
+                    try
                     {
-                        int count = stream.Read(buffer, 0, buffer.Length);
-                        if (count == 0) break;
-                        answer.Append(Encoding.UTF8.GetString(buffer, 0, count));
+                        int count;
+                        while (!answer.ToString().EndsWith("##") && (count = stream.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            answer.Append(Encoding.UTF8.GetString(buffer, 0, count));
+                        }
+                    }
+                    catch (IOException)
+                    {
+                        return null;
+                    }
+                    if (answer.Length > 0 || attempt == 20)
+                    {
+                        return answer.ToString();
                     }
                 }
-                catch (IOException)
-                {
-                    return null;
-                }
-                return answer.ToString();
+                Thread.Sleep(200);
             }
         }
 
