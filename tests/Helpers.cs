@@ -109,23 +109,34 @@ namespace Mva.Tests
             {
                 using (var client = new TcpClient("127.0.0.1", new MvaAppApiShared.Info.MvaApplicationOneInfo().ApiCommunicationPort))
                 {
-                    client.ReceiveTimeout = seconds * 1000;
                     var stream = client.GetStream();
                     var bytes = Encoding.UTF8.GetBytes(frame);
                     stream.Write(bytes, 0, bytes.Length);
                     var answer = new StringBuilder();
                     var buffer = new byte[4096];
-                    try
+                    while (!answer.ToString().EndsWith("##"))
                     {
+                        // Mono restarts a blocking receive that a signal interrupts, so its own
+                        // timeout may never come: the wait is bounded here instead.
+                        var read = stream.ReadAsync(buffer, 0, buffer.Length);
                         int count;
-                        while (!answer.ToString().EndsWith("##") && (count = stream.Read(buffer, 0, buffer.Length)) > 0)
+                        try
                         {
-                            answer.Append(Encoding.UTF8.GetString(buffer, 0, count));
+                            if (!read.Wait(seconds * 1000))
+                            {
+                                return null;
+                            }
+                            count = read.Result;
                         }
-                    }
-                    catch (IOException)
-                    {
-                        return null;
+                        catch (AggregateException)
+                        {
+                            count = 0;
+                        }
+                        if (count == 0)
+                        {
+                            break;
+                        }
+                        answer.Append(Encoding.UTF8.GetString(buffer, 0, count));
                     }
                     if (answer.Length > 0 || attempt == 20)
                     {
