@@ -25,7 +25,8 @@ namespace Mva.Tests
                 Assert.Contains("Loading...", app.Output);
                 Assert.Contains("| Version: 1.0.0.0 | Build type: Release (Signed)", app.Output);
                 Assert.Equal(app.Process.Id.ToString(), ApplicationData.Current.LocalSettings.Values["MainProcessId"]);
-                Assert.True(AppProcess.Eventually(() => AppProcess.CompanionCount == 1));
+                // The companion it launched logs into its log.
+                Assert.True(app.WaitFor("Initializing SocketApiService"), app.Output);
 
                 var log = File.ReadAllText(Path.Combine(LocalFolder, "MvaApplicationOne_logs.txt"));
                 Assert.Contains("Program is ready!", log);

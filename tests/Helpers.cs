@@ -90,7 +90,7 @@ namespace Mva.Tests
             if (!Eventually(() => CompanionCount == 0))
             {
                 // A companion relaunched while another runs waits for the socket port for ever.
-                Process.Start("pkill", "-f MvaNetFrameworkExtensions.exe").WaitForExit();
+                Process.Start("pkill", "-9 -f MvaNetFrameworkExtensions.exe").WaitForExit();
             }
         }
     }
