@@ -135,7 +135,7 @@ namespace Windows.ApplicationModel.AppService
 
         private async Task<AppServiceConnectionStatus> openAsync()
         {
-            var portFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Packages", PackageFamilyName, AppServiceHost.PortFileName);
+            var portFile = Path.Combine(Package.DataPathOf(PackageFamilyName), AppServiceHost.PortFileName);
             var client = new TcpClient();
             try
             {

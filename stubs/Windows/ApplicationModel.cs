@@ -51,7 +51,7 @@ namespace Windows.ApplicationModel
             Id.FamilyName = $"{Id.Name}_{publisherId(Id.Publisher)}";
             DisplayName = element("DisplayName").Value;
             InstalledLocation = new StorageFolder(Path.GetDirectoryName(manifestPath));
-            DataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Packages", Id.FamilyName);
+            DataPath = DataPathOf(Id.FamilyName);
         }
 
         /// <summary>
@@ -89,6 +89,9 @@ namespace Windows.ApplicationModel
         /// Where the package's data lives, shared by every process of the package.
         /// </summary>
         internal string DataPath { get; }
+
+        internal static string DataPathOf(string familyName) =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Packages", familyName);
 
         internal string FullTrustExecutable =>
             (string)_manifest.Descendants().FirstOrDefault(e => e.Name.LocalName == "Extension" && (string)e.Attribute("Category") == "windows.fullTrustProcess")?.Attribute("Executable");
