@@ -207,7 +207,6 @@ namespace Windows.ApplicationModel
 
     public class LimitedAccessFeatureRequestResult
     {
-        public string FeatureId { get; internal set; }
         public LimitedAccessFeatureStatus Status { get; internal set; }
     }
 
@@ -218,7 +217,7 @@ namespace Windows.ApplicationModel
     {
         public static LimitedAccessFeatureRequestResult TryUnlockFeature(string featureId, string token, string attestation)
         {
-            return new LimitedAccessFeatureRequestResult { FeatureId = featureId, Status = LimitedAccessFeatureStatus.Unavailable };
+            return new LimitedAccessFeatureRequestResult { Status = LimitedAccessFeatureStatus.Unavailable };
         }
     }
 
@@ -229,7 +228,6 @@ namespace Windows.ApplicationModel
 
     public class SuspendingOperation
     {
-        public DateTimeOffset Deadline { get; } = DateTimeOffset.Now.AddSeconds(5);
         public SuspendingDeferral GetDeferral() => new SuspendingDeferral();
     }
 

@@ -149,7 +149,6 @@ namespace Windows.ApplicationModel.Activation
     {
         public ActivationKind Kind { get; internal set; } = ActivationKind.Launch;
         public ApplicationExecutionState PreviousExecutionState { get; internal set; }
-        public string Arguments { get; internal set; } = string.Empty;
     }
 
     public class BackgroundActivatedEventArgs

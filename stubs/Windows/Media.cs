@@ -45,8 +45,7 @@ namespace Windows.Media.Audio
 
     public class AudioGraphSettings
     {
-        public AudioGraphSettings(AudioRenderCategory audioRenderCategory) { AudioRenderCategory = audioRenderCategory; }
-        public AudioRenderCategory AudioRenderCategory { get; set; }
+        public AudioGraphSettings(AudioRenderCategory audioRenderCategory) { }
     }
 
     public class CreateAudioGraphResult

@@ -196,13 +196,7 @@ namespace Windows.UI.ViewManagement
 
         public static ApplicationView GetForCurrentView() => _current;
 
-        public ApplicationViewMode ViewMode { get; private set; }
-
-        public IAsyncOperation<bool> TryEnterViewModeAsync(ApplicationViewMode viewMode)
-        {
-            ViewMode = viewMode;
-            return Async.Result(true);
-        }
+        public IAsyncOperation<bool> TryEnterViewModeAsync(ApplicationViewMode viewMode) => Async.Result(true);
 
         public void ShowStandardSystemOverlays() { }
     }
@@ -220,8 +214,6 @@ namespace Windows.UI.Xaml
 
     public class UIElement
     {
-        public Visibility Visibility { get; set; }
-
         public void UpdateLayout() { }
     }
 
@@ -430,13 +422,7 @@ namespace Windows.UI.Xaml.Controls
 
     public class ScrollViewer : UIElement
     {
-        public double VerticalOffset { get; private set; }
-
-        public bool ChangeView(double? horizontalOffset, double? verticalOffset, float? zoomFactor)
-        {
-            VerticalOffset = verticalOffset ?? VerticalOffset;
-            return true;
-        }
+        public bool ChangeView(double? horizontalOffset, double? verticalOffset, float? zoomFactor) => true;
     }
 
     /// <summary>
