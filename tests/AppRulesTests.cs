@@ -55,8 +55,9 @@ namespace Mva.Tests
             var logFile = Path.Combine(ApplicationData.Current.LocalFolder.Path, "MvaApplicationOne_logs.txt");
             Assert.True(AppProcess.Eventually(() => page.Blocks.Any(block => ParagraphText(block).EndsWith(text)) && File.ReadAllText(logFile).Contains(text)));
 
-            var pageLogger = new RichTextBlockLogger(Window.Current.Dispatcher, new RichTextBlock(), null);
-            var blocks = ((RichTextBlock)typeof(RichTextBlockLogger).GetField("_richTextBlock", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pageLogger)).Blocks;
+            var trimmedPage = new RichTextBlock();
+            var pageLogger = new RichTextBlockLogger(Window.Current.Dispatcher, trimmedPage, null);
+            var blocks = trimmedPage.Blocks;
             for (int i = 1; i <= 201; i++)
             {
                 await pageLogger.LogAsync(new LogMessage($"message {i}", MessageSeverity.Info));
