@@ -415,6 +415,11 @@ namespace Windows.UI.Xaml.Controls
         }
     }
 
+    public class UserControl : UIElement
+    {
+        public object DataContext { get; set; }
+    }
+
     public class TextBlock : UIElement
     {
         public string Text { get; set; }
