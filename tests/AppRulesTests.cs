@@ -12,8 +12,10 @@ using MvaUwpApplication.Logging;
 using MvaUwpApplication.Services;
 using MvaUwpApplication.Services.Communication;
 using MvaUwpApplication.ViewModels;
+using MvaUwpApplication.Views;
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -29,7 +31,7 @@ using Xunit;
 namespace Mva.Tests
 {
     /// <summary>
-    /// The app's logging job and the rules its jobs rest on, in this process.
+    /// The app's logging and open-logs jobs and the rules its jobs rest on, in this process.
     /// </summary>
     public class AppRulesTests
     {
@@ -65,6 +67,30 @@ namespace Mva.Tests
             await pageLogger.LogAsync(new LogMessage("not shown", MessageSeverity.None));
             Assert.Equal(161, blocks.Count);
             Assert.EndsWith("message 41", ParagraphText(blocks[0]));
+        }
+
+        [Fact]
+        public void TheOpenLogsButtonOpensTheLocalFolderInTheFileBrowser()
+        {
+            // A fake xdg-open first on the PATH records the folder it is given.
+            var bin = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mva-fake-xdg-open")).FullName;
+            var opened = Path.Combine(bin, "opened");
+            File.Delete(opened);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), $"#!/bin/sh\necho \"$1\" > \"{opened}\"\n");
+            Process.Start("chmod", $"+x \"{Path.Combine(bin, "xdg-open")}\"").WaitForExit();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", $"{bin}:{path}");
+            try
+            {
+                var view = new AdditionalButtonsView();
+                ((IAdditionalButtonsViewModel)view.DataContext).OpenAppLogsCommand.Execute(null);
+
+                Assert.True(AppProcess.Eventually(() => File.Exists(opened) && File.ReadAllText(opened).Trim() == ApplicationData.Current.LocalFolder.Path));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
         }
 
         private class FakeCompanion : IUwpToExtensionCommunicationService
