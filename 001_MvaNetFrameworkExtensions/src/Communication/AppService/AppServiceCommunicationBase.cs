@@ -138,7 +138,7 @@ namespace MvaNetFrameworkExtensions.Communication.AppService
             }
             catch
             {
-                result = false;
+                result = true;
             }
 
             return result;
