@@ -99,6 +99,9 @@ namespace Mva.Tests
         {
             Assert.Null(SocketClient.Send("Request { not json##", 3));
             Assert.True(_app.WaitFor("SocketApiService - cannot get SocketRequest from StringRequestInfo"));
+            // A body that is JSON null holds no request either: dropped, and the companion serves on.
+            Assert.Null(SocketClient.Send("Request null##", 3));
+            Assert.True(_app.WaitFor("The request body holds no SocketRequest"));
 
             var request = new SocketRequest { RequestGuid = Guid.NewGuid(), Command = SocketCommand.GetLocalPath };
             var answer = SocketClient.Send($"Response {JsonConvert.SerializeObject(request)}##");

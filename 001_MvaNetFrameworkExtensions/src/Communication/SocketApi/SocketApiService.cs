@@ -180,7 +180,8 @@ namespace MvaNetFrameworkExtensions.Communication.SocketApi
 
         private SocketRequest getSocketRequest(StringRequestInfo requestInfo)
         {
-            return JsonConvert.DeserializeObject<SocketRequest>(requestInfo.Body);
+            return JsonConvert.DeserializeObject<SocketRequest>(requestInfo.Body)
+                ?? throw new JsonSerializationException("The request body holds no SocketRequest");
         }
 
         private async Task tryHandleRequestAndSendBackMessage(BasicAppSession session, StringRequestInfo requestInfo, SocketRequest socketRequest)
