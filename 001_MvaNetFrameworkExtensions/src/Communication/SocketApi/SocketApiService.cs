@@ -108,8 +108,9 @@ namespace MvaNetFrameworkExtensions.Communication.SocketApi
                 };
                 return _server.Setup(serverConfig);
             }
-            catch
+            catch (Exception ex)
             {
+                _loggerService.Log($"SocketApiService - cannot set up server: {ex}", MessageSeverity.Error);
                 return false;
             }
         }
@@ -120,8 +121,9 @@ namespace MvaNetFrameworkExtensions.Communication.SocketApi
             {
                 return _server.Start();
             }
-            catch
+            catch (Exception ex)
             {
+                _loggerService.Log($"SocketApiService - cannot start server: {ex}", MessageSeverity.Error);
                 return false;
             }
         }
