@@ -20,8 +20,10 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Windows.ApplicationModel;
 using Windows.ApplicationModel.AppService;
 using Windows.ApplicationModel.Background;
+using Windows.ApplicationModel.ConversationalAgent;
 using Windows.Storage;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
@@ -209,6 +211,38 @@ namespace Mva.Tests
             Assert.Single(detections.DateTimes);
             Assert.Contains("New signal detection during handling last one", _logger.Lines);
             statusContext.IsAppDuringDetection = false;
+        }
+
+        private class NoSessionHandler : IConversationalAgentSessionHandler
+        {
+            public ConversationalAgentState? AgentState => null;
+            public bool FailedToCreateSession => true;
+            public bool IsSessionActive => false;
+            public Task CleanCurrentSessionAsync() => Task.CompletedTask;
+            public void DisposeSession() { }
+            public Task<IConversationalAgentSessionWrapper> GetSessionAsync() => Task.FromResult<IConversationalAgentSessionWrapper>(null);
+        }
+
+        [Fact]
+        public void TheSoundEndsWhenThePlayerFailsAndFinishingADetectionWithoutASessionStillDisposesIt()
+        {
+            var sound = Path.Combine(Package.Current.InstalledLocation.Path, "Assets", "phrase_detected.wav");
+            var wav = File.ReadAllBytes(sound);
+            File.WriteAllText(sound, "no sound");
+            try
+            {
+                Assert.True(new SoundPlayerService(_logger, new TaskService()).PlayAsync().Wait(10000));
+                Assert.Contains("SoundPlayerService: playback failed: The source is no WAV file", _logger.Lines);
+            }
+            finally
+            {
+                File.WriteAllBytes(sound, wav);
+            }
+
+            var handler = new KeywordDetectionHandler(_logger, new ConversationalAgentRecorder(_logger), new NoSessionHandler(), new TaskService(),
+                new SoundPlayerService(_logger, new TaskService()), _applicationStatus, new DetectionDateTimesCollection(new TimeService()), new StatusContext(new LocalSettingsHandler()));
+            handler.FinishDetectionAsync().Wait();
+            Assert.Contains("Agent session disposed", _logger.Lines);
         }
 
         [Fact]

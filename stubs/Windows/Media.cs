@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Windows.Foundation;
@@ -165,6 +166,13 @@ namespace Windows.Media.Playback
     {
     }
 
+    public sealed class MediaPlayerFailedEventArgs
+    {
+        internal MediaPlayerFailedEventArgs(string errorMessage) { ErrorMessage = errorMessage; }
+
+        public string ErrorMessage { get; }
+    }
+
     public sealed class MediaPlayer : IDisposable
     {
         private Timer _timer;
@@ -175,13 +183,26 @@ namespace Windows.Media.Playback
 
         public event TypedEventHandler<MediaPlayer, object> MediaEnded;
 
+        public event TypedEventHandler<MediaPlayer, MediaPlayerFailedEventArgs> MediaFailed;
+
         /// <summary>
-        /// Plays the WAV source for its length, then raises MediaEnded.
+        /// Plays the WAV source for its length, then raises MediaEnded; a source that is no WAV file
+        /// raises MediaFailed at once.
         /// </summary>
         public void Play()
         {
-            var source = (MediaSource)Source;
-            _timer = new Timer(_ => MediaEnded?.Invoke(this, null), null, source.Duration, Timeout.InfiniteTimeSpan);
+            var duration = ((MediaSource)Source).ReadDuration();
+            _timer = new Timer(_ =>
+            {
+                if (duration == null)
+                {
+                    MediaFailed?.Invoke(this, new MediaPlayerFailedEventArgs("The source is no WAV file"));
+                }
+                else
+                {
+                    MediaEnded?.Invoke(this, null);
+                }
+            }, null, duration ?? TimeSpan.Zero, Timeout.InfiniteTimeSpan);
         }
 
         public void Dispose() => _timer?.Dispose();
@@ -194,24 +215,33 @@ namespace Windows.Media.Core
 
     public sealed class MediaSource : IMediaPlaybackSource, IDisposable
     {
-        private MediaSource(TimeSpan duration) { Duration = duration; }
+        private readonly IStorageFile _file;
+
+        private MediaSource(IStorageFile file) { _file = file; }
 
         /// <summary>
-        /// From the WAV header: the data chunk's length over the byte rate.
+        /// The file is read when it is played.
         /// </summary>
-        public static MediaSource CreateFromStorageFile(IStorageFile file)
-        {
-            using (var reader = new BinaryReader(File.OpenRead(file.Path)))
-            {
-                reader.BaseStream.Seek(28, SeekOrigin.Begin);
-                int byteRate = reader.ReadInt32();
-                reader.BaseStream.Seek(40, SeekOrigin.Begin);
-                int dataLength = reader.ReadInt32();
-                return new MediaSource(TimeSpan.FromSeconds((double)dataLength / byteRate));
-            }
-        }
+        public static MediaSource CreateFromStorageFile(IStorageFile file) => new MediaSource(file);
 
-        public TimeSpan Duration { get; }
+        /// <summary>
+        /// From the WAV header: the data chunk's length over the byte rate; null when the file is
+        /// no WAV file.
+        /// </summary>
+        internal TimeSpan? ReadDuration()
+        {
+            var header = new byte[44];
+            using (var stream = File.OpenRead(_file.Path))
+            {
+                if (stream.Read(header, 0, header.Length) < header.Length || Encoding.ASCII.GetString(header, 0, 4) != "RIFF" || Encoding.ASCII.GetString(header, 8, 4) != "WAVE")
+                {
+                    return null;
+                }
+            }
+            int byteRate = BitConverter.ToInt32(header, 28);
+            int dataLength = BitConverter.ToInt32(header, 40);
+            return byteRate > 0 && dataLength >= 0 ? TimeSpan.FromSeconds((double)dataLength / byteRate) : (TimeSpan?)null;
+        }
 
         public void Dispose() { }
     }

@@ -61,8 +61,9 @@ namespace MvaUwpApplication.Services
             {
                 try
                 {
-                    // MediaEnded clears _isPlaying, which ends the wait loop below.
+                    // MediaEnded or MediaFailed clears _isPlaying, which ends the wait loop below.
                     player.MediaEnded += player_MediaEnded;
+                    player.MediaFailed += player_MediaFailed;
                     player.AutoPlay = false;
 
                     _loggerService.Log($"{nameof(SoundPlayerService)}: Loading file from {_fileToPlayFolder} folder", MessageSeverity.Trace);
@@ -71,12 +72,12 @@ namespace MvaUwpApplication.Services
 
                     player.Source = MediaSource.CreateFromStorageFile(file);
                     _loggerService.Log($"{nameof(SoundPlayerService)}: file {_fileToPlay} loaded. Starting playback", MessageSeverity.Trace);
-                    player.Play();
+                    // Set before playing, so an end or failure that comes at once is not missed.
                     _isPlaying = true;
+                    player.Play();
                     _loggerService.Log($"{nameof(SoundPlayerService)}: playback started", MessageSeverity.Trace);
 
-                    // Polls every 50 ms until playback ends. If MediaEnded never fires, the loop
-                    // never ends and the semaphore stays held.
+                    // Polls every 50 ms until playback ends or fails.
                     while (_isPlaying)
                     {
                         await _taskService.Delay(50);
@@ -103,6 +104,12 @@ namespace MvaUwpApplication.Services
         {
             _isPlaying = false;
             _loggerService.Log($"{nameof(SoundPlayerService)}: playback finished", MessageSeverity.Trace);
+        }
+
+        private void player_MediaFailed(MediaPlayer sender, MediaPlayerFailedEventArgs args)
+        {
+            _isPlaying = false;
+            _loggerService.Log($"{nameof(SoundPlayerService)}: playback failed: {args.ErrorMessage}", MessageSeverity.Error);
         }
     }
 }
