@@ -80,6 +80,9 @@ namespace MvaUwpApplication.ConversationalAgent
             catch (Exception exception)
             {
                 _loggerService.Log($"Problem during handling phrase detection: {exception}", MessageSeverity.Error);
+                // A step that failed after recording started leaves the recorder running; it is
+                // stopped before the session is disposed.
+                await stopSavingAudioFile(settings);
             }
             finally
             {
@@ -103,7 +106,10 @@ namespace MvaUwpApplication.ConversationalAgent
         {
             await _agentRecorder.StopAsync();
             var agentSession = await _sessionHandler.GetSessionAsync();
-            await agentSession?.RequestAgentStateChangeAsync(ConversationalAgentState.Inactive);
+            if (agentSession != null)
+            {
+                await agentSession.RequestAgentStateChangeAsync(ConversationalAgentState.Inactive);
+            }
             disposeSession();
         }
 
@@ -201,7 +207,8 @@ namespace MvaUwpApplication.ConversationalAgent
         {
             // The recorder is also stopped when it is still recording even though SaveAudioFile is
             // off, so a recording is not left running. Only UnauthorizedAccessException is caught
-            // here; any other exception goes to the catch in HandleDetectionAsync.
+            // here; any other exception goes to the catch in HandleDetectionAsync, or from there to
+            // its caller.
             if (settings.SaveAudioFile || _agentRecorder.IsRecording)
             {
                 try
