@@ -136,10 +136,14 @@ namespace MvaUwpApplication.ConversationalAgent
 
                     _loggerService.Log($"Setting model id for Agent Session: {modelId}");
 
-                    await agentSession.SetSignalModelIdAsync(modelId);
+                    if (!await agentSession.SetSignalModelIdAsync(modelId))
+                    {
+                        throw new ArgumentException($"The system declined the signal model id {modelId}");
+                    }
                 }
                 catch (ArgumentException)
                 {
+                    conversationalAgentSessionWrapper.Dispose();
                     FailedToCreateSession = true;
 
                     _loggerService.Log($"Cannot set Voice Assistant language (Signal ModelId)", MessageSeverity.Error);
