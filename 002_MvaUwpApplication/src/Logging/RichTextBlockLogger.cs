@@ -2,6 +2,7 @@ using MvaAppShared.Logging;
 using Ninject;
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Windows.UI;
 using Windows.UI.Core;
@@ -22,6 +23,11 @@ namespace MvaUwpApplication.Logging
         private readonly ScrollViewer _scrollViewer;
         private int _messageCounter;
         private readonly int _maxMessageCount = 200;
+        /// <summary>
+        /// LoggerService calls LogAsync from several tasks at once; one message is handled at a
+        /// time, so the counter and the trims stay in step.
+        /// </summary>
+        private readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
 
 
         public RichTextBlockLogger([Named("MainWindowCoreDispatcher")] CoreDispatcher dispatcher, [Named("LoggerRichTextBlock")] RichTextBlock richTextBlock, [Named("LoggerScrollViewer")] ScrollViewer scrollViewer)
@@ -37,17 +43,25 @@ namespace MvaUwpApplication.Logging
             // never used by this logger.
             if (message.Severity != MessageSeverity.None)
             {
-                this._messageCounter++;
-
-                // Once the 201st message arrives, the oldest paragraphs are trimmed before it is
-                // appended.
-                if (this._messageCounter > this._maxMessageCount)
+                await this._semaphore.WaitAsync();
+                try
                 {
-                    await this.removeBlocksAtBeginning();
-                }
+                    this._messageCounter++;
 
-                await this.appendLine(message);
-                await this.scrollToBottom();
+                    // Once the 201st message arrives, the oldest paragraphs are trimmed before it is
+                    // appended.
+                    if (this._messageCounter > this._maxMessageCount)
+                    {
+                        await this.removeBlocksAtBeginning();
+                    }
+
+                    await this.appendLine(message);
+                    await this.scrollToBottom();
+                }
+                finally
+                {
+                    this._semaphore.Release();
+                }
             }
         }
 
