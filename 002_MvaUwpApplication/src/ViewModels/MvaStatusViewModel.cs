@@ -365,7 +365,8 @@ namespace MvaUwpApplication.ViewModels
                 if (!_keywordActivationModelHelper.AreEqual(this.KeywordActivationModel, value))
                 {
                     _appSettingsContext.KeywordActivationModel = value;
-                    onPropertyChanged(nameof(KeywordActivationModel));
+                    // The status and the model's texts and colour depend on it too.
+                    onPropertyChanged(string.Empty);
                 }
             }
         }
