@@ -1,5 +1,6 @@
 // Stand-in for Windows audio: an audio graph whose device input is silence and whose file output
-// writes a real WAV file, and a media player that plays a WAV file for its length.
+// writes a real WAV file, and a media player that plays a WAV file for its length and fails on
+// any other file.
 using System;
 using System.Diagnostics;
 using System.IO;
