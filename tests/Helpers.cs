@@ -21,7 +21,7 @@ namespace Mva.Tests
     public class AppProcess : IDisposable
     {
         public static readonly string PackageRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-            "..", "..", "..", "..", "002_MvaUwpApplication", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48"));
+            "..", "..", "..", "..", "MvaUwpApplication", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48"));
 
         private readonly ConcurrentQueue<string> _output = new ConcurrentQueue<string>();
 
