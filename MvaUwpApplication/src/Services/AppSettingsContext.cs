@@ -26,7 +26,7 @@ namespace MvaUwpApplication.Services
             get
             {
                 // The model is stored as a JSON string under "KeywordActivationModel".
-                string keywordActivationModelAsString = _localSettingsHandler.GetValue<string>("KeywordActivationModel");
+                string keywordActivationModelAsString = _localSettingsHandler.GetValue<string>(AppSettingsNames.KeywordActivationModel);
 
                 try
                 {
@@ -45,7 +45,7 @@ namespace MvaUwpApplication.Services
                 // Null is ignored, so assigning null never clears the stored model.
                 if (value != null)
                 {
-                    _localSettingsHandler.SetValue<string>("KeywordActivationModel", JsonConvert.SerializeObject(value));
+                    _localSettingsHandler.SetValue<string>(AppSettingsNames.KeywordActivationModel, JsonConvert.SerializeObject(value));
                 }
             }
         }
@@ -55,8 +55,8 @@ namespace MvaUwpApplication.Services
         /// </summary>
         public bool RequestForegroundActivation
         {
-            get { return _localSettingsHandler.GetValue<bool>("RequestForegroundActivation"); }
-            set { _localSettingsHandler.SetValue<bool>("RequestForegroundActivation", value); }
+            get { return _localSettingsHandler.GetValue<bool>(AppSettingsNames.RequestForegroundActivation); }
+            set { _localSettingsHandler.SetValue<bool>(AppSettingsNames.RequestForegroundActivation, value); }
         }
 
         /// <summary>
@@ -64,8 +64,8 @@ namespace MvaUwpApplication.Services
         /// </summary>
         public bool SaveAudioFile
         {
-            get { return _localSettingsHandler.GetValue<bool>("SaveAudioFile"); }
-            set { _localSettingsHandler.SetValue<bool>("SaveAudioFile", value); }
+            get { return _localSettingsHandler.GetValue<bool>(AppSettingsNames.SaveAudioFile); }
+            set { _localSettingsHandler.SetValue<bool>(AppSettingsNames.SaveAudioFile, value); }
         }
 
         /// <summary>
@@ -73,8 +73,8 @@ namespace MvaUwpApplication.Services
         /// </summary>
         public bool PlaySound
         {
-            get { return _localSettingsHandler.GetValue<bool>("PlaySound"); }
-            set { _localSettingsHandler.SetValue<bool>("PlaySound", value); }
+            get { return _localSettingsHandler.GetValue<bool>(AppSettingsNames.PlaySound); }
+            set { _localSettingsHandler.SetValue<bool>(AppSettingsNames.PlaySound, value); }
         }
 
         /// <summary>
@@ -82,8 +82,8 @@ namespace MvaUwpApplication.Services
         /// </summary>
         public bool SetListening
         {
-            get { return _localSettingsHandler.GetValue<bool>("SetListening"); }
-            set { _localSettingsHandler.SetValue<bool>("SetListening", value); }
+            get { return _localSettingsHandler.GetValue<bool>(AppSettingsNames.SetListening); }
+            set { _localSettingsHandler.SetValue<bool>(AppSettingsNames.SetListening, value); }
         }
 
         /// <summary>
@@ -92,8 +92,8 @@ namespace MvaUwpApplication.Services
         public uint ListeningTimeInSeconds
         {
             // When nothing is stored, the default of 1 second is returned.
-            get { return _localSettingsHandler.GetValue("ListeningTimeInSeconds", DEFAULT_LISTENING_AND_SPEAKING_TIME_SECONDS); }
-            set { _localSettingsHandler.SetValue<uint>("ListeningTimeInSeconds", value); }
+            get { return _localSettingsHandler.GetValue(AppSettingsNames.ListeningTimeInSeconds, DEFAULT_LISTENING_AND_SPEAKING_TIME_SECONDS); }
+            set { _localSettingsHandler.SetValue<uint>(AppSettingsNames.ListeningTimeInSeconds, value); }
         }
 
         /// <summary>
@@ -101,8 +101,8 @@ namespace MvaUwpApplication.Services
         /// </summary>
         public bool SetSpeaking
         {
-            get { return _localSettingsHandler.GetValue<bool>("SetSpeaking"); }
-            set { _localSettingsHandler.SetValue<bool>("SetSpeaking", value); }
+            get { return _localSettingsHandler.GetValue<bool>(AppSettingsNames.SetSpeaking); }
+            set { _localSettingsHandler.SetValue<bool>(AppSettingsNames.SetSpeaking, value); }
         }
 
         /// <summary>
@@ -111,8 +111,8 @@ namespace MvaUwpApplication.Services
         public uint SpeakingTimeInSeconds
         {
             // Shares the same 1-second default as ListeningTimeInSeconds.
-            get { return _localSettingsHandler.GetValue("SpeakingTimeInSeconds", DEFAULT_LISTENING_AND_SPEAKING_TIME_SECONDS); }
-            set { _localSettingsHandler.SetValue<uint>("SpeakingTimeInSeconds", value); }
+            get { return _localSettingsHandler.GetValue(AppSettingsNames.SpeakingTimeInSeconds, DEFAULT_LISTENING_AND_SPEAKING_TIME_SECONDS); }
+            set { _localSettingsHandler.SetValue<uint>(AppSettingsNames.SpeakingTimeInSeconds, value); }
         }
 
         /// <summary>
