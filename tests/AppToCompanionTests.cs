@@ -71,8 +71,8 @@ namespace Mva.Tests
                 Assert.True(AppProcess.Eventually(() => _registry.GetAllowAppToUseMicrophone(_appInfo)));
 
                 Assert.True(AppProcess.Eventually(() => status.KeywordActivationModel?.DisplayName == "Hey One"));
-                Assert.Equal("In use", status.IaAarConfigForcedText);
-                Assert.True(AppProcess.Eventually(() => status.IaAarServiceRunningText == "Not running"));
+                Assert.Equal("In use", status.IsAarConfigForcedText);
+                Assert.True(AppProcess.Eventually(() => status.IsAarServiceRunningText == "Not running"));
             }
             finally
             {

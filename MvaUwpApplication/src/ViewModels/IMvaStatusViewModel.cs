@@ -17,11 +17,11 @@ namespace MvaUwpApplication.ViewModels
 
         Brush AgentStateColor { get; }
 
-        string IaAarConfigForcedText { get; }
+        string IsAarConfigForcedText { get; }
 
         Brush IsAarConfigForcedColor { get; }
 
-        string IaAarServiceRunningText { get; }
+        string IsAarServiceRunningText { get; }
 
         Brush IsAarServiceRunningColor { get; }
 

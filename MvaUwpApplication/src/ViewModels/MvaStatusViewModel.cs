@@ -283,7 +283,7 @@ namespace MvaUwpApplication.ViewModels
                 }
             }
         }
-        public string IaAarConfigForcedText
+        public string IsAarConfigForcedText
         {
             get
             {
@@ -326,7 +326,7 @@ namespace MvaUwpApplication.ViewModels
                 }
             }
         }
-        public string IaAarServiceRunningText
+        public string IsAarServiceRunningText
         {
             get
             {

@@ -290,7 +290,7 @@ namespace MvaUwpApplication.ViewModels
                 // An empty name is used because this value feeds the derived Enable* properties as
                 // well as its own binding.
                 onPropertyChanged(string.Empty);
-                logDebug($"\"Microphone access to this device\" is now {trasformBoolToAccessOrDenied(MicrophoneAccessForThisDevice)}");
+                logDebug($"\"Microphone access to this device\" is now {transformBoolToAllowedOrDenied(MicrophoneAccessForThisDevice)}");
             }
         }
         private async Task updateAllowAppsToAccessYourMicrophoneStatusAsync()
@@ -300,7 +300,7 @@ namespace MvaUwpApplication.ViewModels
             if (_allowAppsToAccessYourMicrophone != allowAppsToAccessYourMicrophone)
             {
                 onPropertyChanged(string.Empty);
-                logDebug($"\"Allow apps access to your microphone\" is now {trasformBoolToAccessOrDenied(AllowAppsToAccessYourMicrophone)}");
+                logDebug($"\"Allow apps access to your microphone\" is now {transformBoolToAllowedOrDenied(AllowAppsToAccessYourMicrophone)}");
             }
         }
         private async Task updateAllowAppToUseMicrophoneStatusAsync()
@@ -310,7 +310,7 @@ namespace MvaUwpApplication.ViewModels
             if (_allowAppToUseMicrophone != allowAppToUseMicrophone)
             {
                 onPropertyChanged(string.Empty);
-                logDebug($"Application microphone access is now {trasformBoolToAccessOrDenied(AllowAppToUseMicrophone)}");
+                logDebug($"Application microphone access is now {transformBoolToAllowedOrDenied(AllowAppToUseMicrophone)}");
             }
         }
         private async Task updateAllowAppsToUseVoiceActivationStatusAsync()
@@ -320,7 +320,7 @@ namespace MvaUwpApplication.ViewModels
             if (_allowAppsToUseVoiceActivation != allowAppsToUseVoiceActivation)
             {
                 onPropertyChanged(string.Empty);
-                logDebug($"\"Allow apps to use voice activation\" is now {trasformBoolToAccessOrDenied(AllowAppsToUseVoiceActivation)}");
+                logDebug($"\"Allow apps to use voice activation\" is now {transformBoolToAllowedOrDenied(AllowAppsToUseVoiceActivation)}");
             }
         }
         private async Task updateAllowAppsToUseVoiceActivationWhenDeviceIsLockedStatusAsync()
@@ -330,7 +330,7 @@ namespace MvaUwpApplication.ViewModels
             if (_allowAppsToUseVoiceActivationWhenDeviceIsLocked != allowAppsToUseVoiceActivationWhenDeviceIsLocked)
             {
                 onPropertyChanged(string.Empty);
-                logDebug($"\"Allow apps to use voice activation when device is locked\" is now {trasformBoolToAccessOrDenied(AllowAppsToUseVoiceActivationWhenDeviceIsLocked)}");
+                logDebug($"\"Allow apps to use voice activation when device is locked\" is now {transformBoolToAllowedOrDenied(AllowAppsToUseVoiceActivationWhenDeviceIsLocked)}");
             }
         }
         private async Task updateVoiceActivationStatusAsync()
@@ -340,7 +340,7 @@ namespace MvaUwpApplication.ViewModels
             if (_voiceActivation != voiceActivation)
             {
                 onPropertyChanged(string.Empty);
-                logDebug($"Application voice activation access is now {trasformBoolToAccessOrDenied(VoiceActivation)}");
+                logDebug($"Application voice activation access is now {transformBoolToAllowedOrDenied(VoiceActivation)}");
             }
         }
         private async Task updateVoiceActivationWhenDeviceIsLockedStatus()
@@ -350,13 +350,13 @@ namespace MvaUwpApplication.ViewModels
             if (_voiceActivationWhenDeviceIsLocked != voiceActivationWhenDeviceIsLocked)
             {
                 onPropertyChanged(string.Empty);
-                logDebug($"Application voice activation access when device is locked is now {trasformBoolToAccessOrDenied(VoiceActivationWhenDeviceIsLocked)}");
+                logDebug($"Application voice activation access when device is locked is now {transformBoolToAllowedOrDenied(VoiceActivationWhenDeviceIsLocked)}");
             }
         }
         /// <summary>
         /// Produces the word used in the debug log lines: "allowed" for true, "denied" for false.
         /// </summary>
-        private string trasformBoolToAccessOrDenied(bool access)
+        private string transformBoolToAllowedOrDenied(bool access)
         {
             return access ? "allowed" : "denied";
         }

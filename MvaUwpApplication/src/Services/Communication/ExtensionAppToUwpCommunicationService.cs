@@ -44,12 +44,12 @@ namespace MvaUwpApplication.Services.Communication
                 var message = args.Request.Message;
                 // The helper sends the action as its int value, which is cast straight to the
                 // enum; an unmapped value falls through to the default branch.
-                var uwpToNetFrameworkAction = (NetFrameworkToUwpActions)message["Action"];
-                var returnedObject = handleMessage(message, uwpToNetFrameworkAction);
+                var netFrameworkToUwpAction = (NetFrameworkToUwpActions)message["Action"];
+                var returnedObject = handleMessage(message, netFrameworkToUwpAction);
 
                 // A response is sent for every recognised or unknown action, with a null object
                 // for actions that only apply data, so the helper's await always completes.
-                var returnMessage = createReturnMessage((int)uwpToNetFrameworkAction, returnedObject);
+                var returnMessage = createReturnMessage((int)netFrameworkToUwpAction, returnedObject);
 
                 await args.Request.SendResponseAsync(returnMessage);
             }
