@@ -42,7 +42,7 @@ namespace MvaUwpApplication
         private readonly IStatusContext _statusContext;
 
         private BackgroundTaskDeferral _appServiceDeferral;
-        private BackgroundTaskDeferral _loggerServiceDefferal;
+        private BackgroundTaskDeferral _loggerServiceDeferral;
 
         /// <summary>
         /// Initializes the singleton application object.  This is the first line of authored code
@@ -212,7 +212,7 @@ namespace MvaUwpApplication
         {
             // Same lifetime rule as the other connection, with its own deferral, so each
             // connection can close without ending the other.
-            _loggerServiceDefferal = backgroundTaskInstance.GetDeferral();
+            _loggerServiceDeferral = backgroundTaskInstance.GetDeferral();
             backgroundTaskInstance.Canceled += loggerServiceConnection_Canceled;
 
             _extensionAppToUwpCommunicationService.InitializeConnection(details.AppServiceConnection);
@@ -222,12 +222,12 @@ namespace MvaUwpApplication
 
         private void loggerServiceConnection_ServiceClosed(AppServiceConnection sender, AppServiceClosedEventArgs args)
         {
-            _loggerServiceDefferal.Complete();
+            _loggerServiceDeferral.Complete();
         }
 
         private void loggerServiceConnection_Canceled(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason)
         {
-            _loggerServiceDefferal.Complete();
+            _loggerServiceDeferral.Complete();
         }
 
         private async Task handleBackgroundDetection(IBackgroundTaskInstance backgroundTaskInstance)

@@ -64,7 +64,7 @@ namespace MvaUwpApplication.ConversationalAgent
                 // A null result is not cached, so the next call tries to create the session again.
                 if (_cachedAgentSession == null)
                 {
-                    _cachedAgentSession = await prepeareAgentAsync().ConfigureAwait(false);
+                    _cachedAgentSession = await prepareAgentAsync().ConfigureAwait(false);
                     FailedToCreateSession = _cachedAgentSession == null;
                 }
             }
@@ -112,7 +112,7 @@ namespace MvaUwpApplication.ConversationalAgent
         /// Returns null when the system has no current session or rejects the language. A missing
         /// language is only logged, and a session is still returned.
         /// </summary>
-        private async Task<IConversationalAgentSessionWrapper> prepeareAgentAsync()
+        private async Task<IConversationalAgentSessionWrapper> prepareAgentAsync()
         {
             IConversationalAgentSessionWrapper conversationalAgentSessionWrapper = null;
 

@@ -17,7 +17,7 @@ namespace MvaUwpApplication.ConversationalAgent
         /// One lock per event, so subscribing to one event never waits on another event's
         /// subscription.
         /// </summary>
-        private object _sessionInterupptedEventLocker = new object();
+        private object _sessionInterruptedEventLocker = new object();
         private object _signalDetectedEventLocker = new object();
         private object _systemStateChangedEventLocker = new object();
 
@@ -36,14 +36,14 @@ namespace MvaUwpApplication.ConversationalAgent
         {
             add
             {
-                lock (_sessionInterupptedEventLocker)
+                lock (_sessionInterruptedEventLocker)
                 {
                     _conversationalAgentSession.SessionInterrupted += value;
                 }
             }
             remove
             {
-                lock (_sessionInterupptedEventLocker)
+                lock (_sessionInterruptedEventLocker)
                 {
                     _conversationalAgentSession.SessionInterrupted -= value;
                 }

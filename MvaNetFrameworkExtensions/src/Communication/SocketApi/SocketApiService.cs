@@ -190,7 +190,7 @@ namespace MvaNetFrameworkExtensions.Communication.SocketApi
         {
             try
             {
-                throwExteptionForWrongMessageType(requestInfo);
+                throwExceptionForWrongMessageType(requestInfo);
 
                 _loggerService.Log($"SocketApiService request: {socketRequest.Command}, parameters: {socketRequest.SerializedObjectToSend}", MessageSeverity.Verbose);
 
@@ -223,7 +223,7 @@ namespace MvaNetFrameworkExtensions.Communication.SocketApi
             }
         }
 
-        private void throwExteptionForWrongMessageType(StringRequestInfo requestInfo)
+        private void throwExceptionForWrongMessageType(StringRequestInfo requestInfo)
         {
             if ((SocketMessageType)Enum.Parse(typeof(SocketMessageType), requestInfo.Key) == SocketMessageType.Response)
             {
