@@ -132,11 +132,9 @@ namespace MvaUwpApplication
             await ApplicationView.GetForCurrentView().TryEnterViewModeAsync(ApplicationViewMode.Default);
             ApplicationView.GetForCurrentView().ShowStandardSystemOverlays();
 
-            var processId = ProcessDiagnosticInfo.GetForCurrentProcess().ProcessId;
-            var value = processId.ToString();
             // The process id is stored as a string in local settings, the place where the
             // companion process can read which main process it belongs to.
-            ApplicationData.Current.LocalSettings.Values["MainProcessId"] = value;
+            ApplicationData.Current.LocalSettings.Values["MainProcessId"] = ProcessDiagnosticInfo.GetForCurrentProcess().ProcessId.ToString();
 
             // A normal launch always starts the companion process; other activations start it only
             // if the app was suspended since it last ran, to avoid launching a second copy.

@@ -43,10 +43,7 @@ namespace MvaUwpApplication
             _loggerService = dependencyResolver.Get<ILoggerService>();
             _loggerService.Log($"Loading...", MessageSeverity.Information);
             PackageVersion version = Package.Current.Id.Version;
-            string releaseInformation = "UNKNOWN";
-            // The first value is always overwritten, so the footer always reports a signed release
-            // build.
-            releaseInformation = "Release (Signed)";
+            string releaseInformation = "Release (Signed)";
             var versionString = $"Intel SST | Version: {version.Major}.{version.Minor}.{version.Build}.{version.Revision} | Build type: {releaseInformation}";
             footprintTextBlock.Text = versionString;
             _loggerService.Log(versionString, MessageSeverity.Info);

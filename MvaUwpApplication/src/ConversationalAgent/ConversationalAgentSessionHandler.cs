@@ -114,17 +114,15 @@ namespace MvaUwpApplication.ConversationalAgent
         /// </summary>
         private async Task<IConversationalAgentSessionWrapper> prepareAgentAsync()
         {
-            IConversationalAgentSessionWrapper conversationalAgentSessionWrapper = null;
-
             ConversationalAgentSession agentSession = await ConversationalAgentSession.GetCurrentSessionAsync();
             if (agentSession == null)
             {
                 _loggerService.Log("Cannot get Current Agent Session", MessageSeverity.Error);
-                return conversationalAgentSessionWrapper;
+                return null;
             }
 
 
-            conversationalAgentSessionWrapper = new ConversationalAgentSessionWrapper(agentSession);
+            var conversationalAgentSessionWrapper = new ConversationalAgentSessionWrapper(agentSession);
 
             var keywordActivationModel = _appSettingsContext.KeywordActivationModel;
             if (keywordActivationModel?.CultureInfo != null)

@@ -23,8 +23,7 @@ namespace MvaUwpApplication.Logging
         {
             // Loggers are resolved on every call, so each registered ILogger receives the message,
             // and one added later is used from then on.
-            var enumerable = DependencyResolver.GetInstance().Get<IEnumerable<ILogger>>();
-            foreach (var logger in enumerable)
+            foreach (var logger in DependencyResolver.GetInstance().Get<IEnumerable<ILogger>>())
             {
                 // Each logger runs as its own task so a slow file write does not block the caller;
                 // the task returned by LogAsync is not awaited, so its failures do not surface

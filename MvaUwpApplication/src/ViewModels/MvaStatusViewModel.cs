@@ -481,7 +481,7 @@ namespace MvaUwpApplication.ViewModels
                 // alone then. Otherwise a session is obtained once and released straight away.
                 if (!_statusContext.IsAppDuringDetection)
                 {
-                    var session = await _conversationalAgentSessionHandler.GetSessionAsync();
+                    await _conversationalAgentSessionHandler.GetSessionAsync();
                     _conversationalAgentSessionHandler.DisposeSession();
                 }
             }

@@ -90,9 +90,7 @@ namespace MvaNetFrameworkExtensions.Communication.AppService
                 await _taskService.Delay(200);
             }
 
-            var returnMessage = await _connection.SendMessageAsync(message);
-
-            return returnMessage;
+            return await _connection.SendMessageAsync(message);
         }
 
         /// <summary>
@@ -111,8 +109,7 @@ namespace MvaNetFrameworkExtensions.Communication.AppService
         protected string getActionArguments(ValueSet message)
         {
             // This throws if the key is missing or the value is not a string.
-            var args = (string)message["ActionArguments"];
-            return args;
+            return (string)message["ActionArguments"];
         }
 
         #endregion

@@ -41,9 +41,7 @@ namespace MvaNetFrameworkExtensions.Communication.AppService
             // This expects the reply to carry "ReturnedObject" as a JSON string, as
             // createReturnMessage produces. If it is missing or of the wrong type, the call
             // throws.
-            var result = JsonConvert.DeserializeObject<T>((string)returnMessage.Message["ReturnedObject"]);
-
-            return result;
+            return JsonConvert.DeserializeObject<T>((string)returnMessage.Message["ReturnedObject"]);
         }
     }
 }

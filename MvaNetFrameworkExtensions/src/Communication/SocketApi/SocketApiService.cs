@@ -130,11 +130,10 @@ namespace MvaNetFrameworkExtensions.Communication.SocketApi
 
         private string prepareRequestMessage(SocketCommand command, object objectToSend)
         {
-            var requestGuid = Guid.NewGuid();
             var requestBody =
                 JsonConvert.SerializeObject(new SocketRequest()
                 {
-                    RequestGuid = requestGuid,
+                    RequestGuid = Guid.NewGuid(),
                     Command = command,
                     SerializedObjectToSend = JsonConvert.SerializeObject(objectToSend)
                 });

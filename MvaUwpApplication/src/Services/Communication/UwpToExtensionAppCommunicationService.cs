@@ -27,11 +27,7 @@ namespace MvaUwpApplication.Services.Communication
             var response = await sendRequestAsync(action, actionArguments);
             // The reply is expected to carry a JSON string under "ReturnedObject"; the cast and
             // the indexer fail if the helper answers without that key.
-            var serializedMessage = (string)response.Message["ReturnedObject"];
-
-            var results = JsonConvert.DeserializeObject<T>(serializedMessage);
-
-            return results;
+            return JsonConvert.DeserializeObject<T>((string)response.Message["ReturnedObject"]);
         }
 
         private Task<AppServiceResponse> sendRequestAsync(UwpToNetFrameworkActions action, object actionArguments)
@@ -50,8 +46,7 @@ namespace MvaUwpApplication.Services.Communication
                 await Task.Delay(500);
             }
 
-            var response = await _connection.SendMessageAsync(request);
-            return response;
+            return await _connection.SendMessageAsync(request);
         }
 
         /// <summary>
