@@ -103,11 +103,8 @@ namespace Mva.Tests
             Assert.Null(SocketClient.Send("Request null##", 3));
             Assert.True(_app.WaitFor("The request body holds no SocketRequest"));
 
-            var request = new SocketRequest { RequestGuid = Guid.NewGuid(), Command = SocketCommand.GetLocalPath };
-            var answer = SocketClient.Send($"Response {JsonConvert.SerializeObject(request)}##");
-            var response = JsonConvert.DeserializeObject<SocketResponse>(answer.Substring("Response ".Length).TrimEnd('#'));
+            var response = SocketClient.Request(SocketCommand.GetLocalPath, type: SocketMessageType.Response);
             Assert.Equal(SocketResponseResult.Error, response.Result);
-            Assert.Equal(request.RequestGuid, response.Guid);
             Assert.Contains("NotSupportedException", response.SerializedReturnObject);
         }
 

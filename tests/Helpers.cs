@@ -147,10 +147,13 @@ namespace Mva.Tests
             }
         }
 
-        public static SocketResponse Request(SocketCommand command, object argument = null)
+        /// <summary>
+        /// Sends the request in a frame of the given type; the answer is a response to it.
+        /// </summary>
+        public static SocketResponse Request(SocketCommand command, object argument = null, SocketMessageType type = SocketMessageType.Request)
         {
             var request = new SocketRequest { RequestGuid = Guid.NewGuid(), Command = command, SerializedObjectToSend = JsonConvert.SerializeObject(argument) };
-            var answer = Send($"Request {JsonConvert.SerializeObject(request)}##");
+            var answer = Send($"{type} {JsonConvert.SerializeObject(request)}##");
             var response = JsonConvert.DeserializeObject<SocketResponse>(answer.Substring("Response ".Length, answer.Length - "Response ".Length - 2));
             Assert.Equal(request.RequestGuid, response.Guid);
             return response;
